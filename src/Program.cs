@@ -41,6 +41,8 @@ namespace priroLor
                     catch (Exception ex)
                     {
                         result.status = "invalid_IP_addr";
+                        Console.WriteLine(JsonConvert.SerializeObject(result));
+                        return;
                     }
 
                     //processing request
