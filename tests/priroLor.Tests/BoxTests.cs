@@ -1,0 +1,100 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace priroLor.Tests
+{
+    // One class, so that no two of these tests use the box port at once.
+    public class BoxTests
+    {
+        // Starts the box stand-in of stubs/box and waits until it listens.
+        static Process StartBox(params string[] readings)
+        {
+            Process box = Run.Start("box", readings);
+            box.StandardOutput.ReadLine();
+            return box;
+        }
+
+        // Stops the box stand-in and gives back what it printed.
+        static string StopBox(Process box)
+        {
+            box.Kill();
+            string printed = box.StandardOutput.ReadToEnd();
+            box.WaitForExit();
+            box.Dispose();
+            return printed;
+        }
+
+        [Fact]
+        public void ReadPrintsTheRecordScaled()
+        {
+            Process box = StartBox("serial=123456", "firmware=42", "pH=725", "EC=150", "WT=253", "AT=221",
+                "AH=655", "LS=30100", "secFromBoot=3600", "IP=192.168.1.50", "writes=9", "wifiSignal=67", "SSID=MyNet");
+            JObject result;
+            try
+            {
+                result = Run.PriroLor("127.0.0.1", "R");
+            }
+            finally
+            {
+                StopBox(box);
+            }
+
+            Assert.Equal("OK", (string)result["status"]);
+            Assert.Equal(1.5, (double)result["EC"], 3);
+            Assert.Equal(7.25, (double)result["pH"], 3);
+            Assert.Equal(25.3, (double)result["waterTemp"], 3);
+            Assert.Equal(22.1, (double)result["airTemp"], 3);
+            Assert.Equal(65.5, (double)result["humidity"], 3);
+            Assert.Equal(30100, (double)result["Light"]);
+            Assert.Equal(-67, (long)result["wifiSignal"]);
+            Assert.Equal("MyNet", (string)result["wifiSSID"]);
+            Assert.Equal(123456, (long)result["serial"]);
+            Assert.Equal(42, (long)result["firmware"]);
+            Assert.Equal(3600, (long)result["timeFromBoot"]);
+            Assert.Equal("192.168.1.50", (string)result["IPaddr"]);
+        }
+
+        [Fact]
+        public void RebootSendsTheCommandToTheBox()
+        {
+            Process box = StartBox();
+            JObject result;
+            string printed;
+            try
+            {
+                result = Run.PriroLor("127.0.0.1", "Z");
+            }
+            finally
+            {
+                printed = StopBox(box);
+            }
+
+            Assert.Equal("OK", (string)result["status"]);
+            Assert.Contains("received *@", printed);
+        }
+
+        [Fact]
+        public void ReadWithNothingListeningIsUnreachable()
+        {
+            Assert.Equal("unreachable", (string)Run.PriroLor("127.0.0.1", "R")["status"]);
+        }
+
+        [Fact]
+        public void ReadFromASilentListenerIsNoAnswer()
+        {
+            var silent = new TcpListener(IPAddress.Loopback, Common._BOX_PORT);
+            silent.Start();
+            try
+            {
+                Assert.Equal("no_answer", (string)Run.PriroLor("127.0.0.1", "R")["status"]);
+            }
+            finally
+            {
+                silent.Stop();
+            }
+        }
+    }
+}
