@@ -79,6 +79,14 @@ namespace priroLor
                                 Thread.Sleep(300);
                                 disconnect();
 
+                                if (errRcvd)
+                                {
+                                    result.status = "error";
+                                    result.ERR_code = ERR_code;
+                                    Console.WriteLine(JsonConvert.SerializeObject(result));
+                                    return;
+                                }
+
                                 result.status = "OK";
 
                                 result.EC = (float)((float)CurrDev.EC / 100);

@@ -77,6 +77,24 @@ namespace priroLor.Tests
         }
 
         [Fact]
+        public void ReadAnsweredWithAnErrorPrintsItsCode()
+        {
+            Process box = StartBox("err=9");
+            JObject result;
+            try
+            {
+                result = Run.PriroLor("127.0.0.1", "R");
+            }
+            finally
+            {
+                StopBox(box);
+            }
+
+            Assert.Equal("error", (string)result["status"]);
+            Assert.Equal('9', (long)result["ERR_code"]);
+        }
+
+        [Fact]
         public void ReadWithNothingListeningIsUnreachable()
         {
             Assert.Equal("unreachable", (string)Run.PriroLor("127.0.0.1", "R")["status"]);
