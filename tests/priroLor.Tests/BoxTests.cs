@@ -9,38 +9,30 @@ namespace priroLor.Tests
     // One class, so that no two of these tests use the box port at once.
     public class BoxTests
     {
-        // Starts the box stand-in of stubs/box and waits until it listens.
-        static Process StartBox(params string[] readings)
+        // Runs priroLor with the request against the box stand-in of stubs/box, started with these
+        // readings, and gives back what the stand-in printed too.
+        static JObject RunAgainstBox(string request, out string boxPrinted, params string[] readings)
         {
             Process box = Run.Start("box", readings);
             box.StandardOutput.ReadLine();
-            return box;
-        }
-
-        // Stops the box stand-in and gives back what it printed.
-        static string StopBox(Process box)
-        {
-            box.Kill();
-            string printed = box.StandardOutput.ReadToEnd();
-            box.WaitForExit();
-            box.Dispose();
-            return printed;
+            try
+            {
+                return Run.PriroLor("127.0.0.1", request);
+            }
+            finally
+            {
+                box.Kill();
+                boxPrinted = box.StandardOutput.ReadToEnd();
+                box.WaitForExit();
+                box.Dispose();
+            }
         }
 
         [Fact]
         public void ReadPrintsTheRecordScaled()
         {
-            Process box = StartBox("serial=123456", "firmware=42", "pH=725", "EC=150", "WT=253", "AT=221",
-                "AH=655", "LS=30100", "secFromBoot=3600", "IP=192.168.1.50", "writes=9", "wifiSignal=67", "SSID=MyNet");
-            JObject result;
-            try
-            {
-                result = Run.PriroLor("127.0.0.1", "R");
-            }
-            finally
-            {
-                StopBox(box);
-            }
+            JObject result = RunAgainstBox("R", out _, "serial=123456", "firmware=42", "pH=725", "EC=150", "WT=253",
+                "AT=221", "AH=655", "LS=30100", "secFromBoot=3600", "IP=192.168.1.50", "writes=9", "wifiSignal=67", "SSID=MyNet");
 
             Assert.Equal("OK", (string)result["status"]);
             Assert.Equal(1.5, (double)result["EC"], 3);
@@ -60,35 +52,17 @@ namespace priroLor.Tests
         [Fact]
         public void RebootSendsTheCommandToTheBox()
         {
-            Process box = StartBox();
-            JObject result;
-            string printed;
-            try
-            {
-                result = Run.PriroLor("127.0.0.1", "Z");
-            }
-            finally
-            {
-                printed = StopBox(box);
-            }
+            string boxPrinted;
+            JObject result = RunAgainstBox("Z", out boxPrinted);
 
             Assert.Equal("OK", (string)result["status"]);
-            Assert.Contains("received *@", printed);
+            Assert.Contains("received *@", boxPrinted);
         }
 
         [Fact]
         public void ReadAnsweredWithAnErrorPrintsItsCode()
         {
-            Process box = StartBox("err=9");
-            JObject result;
-            try
-            {
-                result = Run.PriroLor("127.0.0.1", "R");
-            }
-            finally
-            {
-                StopBox(box);
-            }
+            JObject result = RunAgainstBox("R", out _, "err=9");
 
             Assert.Equal("error", (string)result["status"]);
             Assert.Equal('9', (long)result["ERR_code"]);
