@@ -61,7 +61,7 @@ namespace priroLor
                                 askForRecord();
 
                                 int i = 0;
-                                while (!(okRcvd || errRcvd || !socket.Connected))
+                                while (!(okRcvd || errRcvd || socket?.Connected != true))
                                 {
                                     Thread.Sleep(10);
                                     i += 10;
@@ -83,6 +83,14 @@ namespace priroLor
                                 {
                                     result.status = "error";
                                     result.ERR_code = ERR_code;
+                                    Console.WriteLine(JsonConvert.SerializeObject(result));
+                                    return;
+                                }
+
+                                //the box closed the link or answered without a record
+                                if (CurrDev == null)
+                                {
+                                    result.status = "no_answer";
                                     Console.WriteLine(JsonConvert.SerializeObject(result));
                                     return;
                                 }
@@ -114,6 +122,12 @@ namespace priroLor
                             connectToBox();
 
                             Thread.Sleep(300);
+
+                            if (socket == null || !socket.Connected)
+                            {
+                                result.status = "unreachable";
+                                break;
+                            }
 
                             sendToBox("*@");
                             Thread.Sleep(2000);

@@ -68,24 +68,37 @@ namespace priroLor.Tests
             Assert.Equal('9', (long)result["ERR_code"]);
         }
 
-        [Fact]
-        public void ReadWithNothingListeningIsUnreachable()
+        [Theory]
+        [InlineData("R")]
+        [InlineData("Z")]
+        public void RequestWithNothingListeningIsUnreachable(string request)
         {
-            Assert.Equal("unreachable", (string)Run.PriroLor("127.0.0.1", "R")["status"]);
+            Assert.Equal("unreachable", (string)Run.PriroLor("127.0.0.1", request)["status"]);
         }
 
-        [Fact]
-        public void ReadFromASilentListenerIsNoAnswer()
+        // A listener that stays silent, or one that reads the request and closes the connection.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ReadFromAListenerThatSendsNoRecordIsNoAnswer(bool closes)
         {
-            var silent = new TcpListener(IPAddress.Loopback, Common._BOX_PORT);
-            silent.Start();
+            var listener = new TcpListener(IPAddress.Loopback, Common._BOX_PORT);
+            listener.Start();
+            if (closes)
+            {
+                listener.AcceptSocketAsync().ContinueWith(accepted =>
+                {
+                    accepted.Result.Receive(new byte[2]);
+                    accepted.Result.Close();
+                });
+            }
             try
             {
                 Assert.Equal("no_answer", (string)Run.PriroLor("127.0.0.1", "R")["status"]);
             }
             finally
             {
-                silent.Stop();
+                listener.Stop();
             }
         }
     }
