@@ -61,7 +61,7 @@ namespace priroLor
         public const char OK = '&';
         public const char ASK_FOR_ABORT = 'f';
         public const char ERR = '^';
-        public const char ERR_BadRequest = (char)'9';
+        public const char ERR_BadRequest = '9';
 
         public const char _EXT_CONFIG_READ = 'R';
         public const char _EXT_CONFIG_SAVE = 'S';
@@ -126,7 +126,7 @@ namespace priroLor
           public const char _ALARM_CHANGE = 'a';
           public const char _PLOT_DATA = 'p';
           public const char _FORGET = 'f';
-          public const char SERVER_ACCESS_DENIED = (char)'x';
+          public const char SERVER_ACCESS_DENIED = 'x';
 
         public enum wifiMode
         {
@@ -218,19 +218,19 @@ namespace priroLor
         /// </summary>
         public static string toUnitStringWithUnit(int value, indexes index)
         {
-            float v = (float)value;
+            float v = value;
             switch (index)
             {
                 case indexes._pH:  // parameter pH
-                    return ((float)v / 100).ToString("F2") + " pH";
+                    return (v / 100).ToString("F2") + " pH";
                 case indexes._EC:  // parameter EC
-                    return ((float)v / 100).ToString("F2") + "mS/cm - " + ((float)(v * 5)).ToString("F0") + "ppm";
+                    return (v / 100).ToString("F2") + "mS/cm - " + (v * 5).ToString("F0") + "ppm";
                 case indexes._AH:
-                    return ((float)v / 10).ToString("F1") + " %";
+                    return (v / 10).ToString("F1") + " %";
                 case indexes._VPD:
-                    return ((float)v / 100).ToString("F2") + " kPa";
+                    return (v / 100).ToString("F2") + " kPa";
                 default: // parameter T
-                    return ((float)v / 10).ToString("F1") + "°C - " + ((float)v / 10 * 1.8f + 32).ToString("F1") + "°F";
+                    return (v / 10).ToString("F1") + "°C - " + (v / 10 * 1.8f + 32).ToString("F1") + "°F";
             }
         }
 

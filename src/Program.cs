@@ -97,13 +97,13 @@ namespace priroLor
 
                                 result.status = "OK";
 
-                                result.EC = (float)((float)CurrDev.EC / 100);
-                                result.pH = (float)((float)CurrDev.pH / 100);
-                                result.waterTemp = (float)((float)CurrDev.WT / 10);
-                                result.airTemp = (float)((float)CurrDev.AT / 10);
-                                result.humidity = (float)((float)CurrDev.AH / 10);
+                                result.EC = (float)CurrDev.EC / 100;
+                                result.pH = (float)CurrDev.pH / 100;
+                                result.waterTemp = (float)CurrDev.WT / 10;
+                                result.airTemp = (float)CurrDev.AT / 10;
+                                result.humidity = (float)CurrDev.AH / 10;
                                 result.Light = (float)CurrDev.LS;
-                                result.wifiSignal = -((long)CurrDev.wifiSig);
+                                result.wifiSignal = -CurrDev.wifiSig;
                                 result.wifiSSID = CurrDev.wifiSSID;
                                 result.serial = CurrDev.serial;
                                 result.firmware = CurrDev.firmware;
@@ -198,7 +198,7 @@ namespace priroLor
 
                 socket.Connect(IPaddr, 42001);
 
-                connThread = new Thread(new ThreadStart(listener));
+                connThread = new Thread(listener);
                 connThread.Start();
             }
             catch (Exception ex)
@@ -331,7 +331,7 @@ namespace priroLor
                                     CurrDev.wifiSSID = ssid;
 
                                     //WiFi signal
-                                    CurrDev.wifiSig = Convert.ToUInt32(cleanBuf[38]);
+                                    CurrDev.wifiSig = cleanBuf[38];
 
                                     okRcvd = true;
 
@@ -346,7 +346,7 @@ namespace priroLor
                                 case '^':
                                     if (msg.Length > 2)
                                     {
-                                        ERR_code = (uint)msg[2];
+                                        ERR_code = msg[2];
                                     }
                                     errRcvd = true;
                                     break;
