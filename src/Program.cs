@@ -196,7 +196,7 @@ namespace priroLor
 
                 socket.ReceiveTimeout = 5000;
 
-                socket.Connect(IPaddr, 42001);
+                socket.Connect(IPaddr, Common._BOX_PORT);
 
                 connThread = new Thread(listener);
                 connThread.Start();
@@ -310,28 +310,28 @@ namespace priroLor
 
                                     CurrDev = new Device();
 
-                                    CurrDev.serial = BitConverter.ToUInt32(cleanBuf, 2);
-                                    CurrDev.firmware = BitConverter.ToUInt32(cleanBuf, 10);
-                                    CurrDev.pH = BitConverter.ToUInt16(cleanBuf, 14);
-                                    CurrDev.EC = BitConverter.ToUInt16(cleanBuf, 16);
-                                    CurrDev.AT = BitConverter.ToUInt16(cleanBuf, 20);
-                                    CurrDev.AH = BitConverter.ToUInt16(cleanBuf, 22);
-                                    CurrDev.WT = BitConverter.ToUInt16(cleanBuf, 18);
-                                    CurrDev.LS = BitConverter.ToUInt16(cleanBuf, 24);
-                                    CurrDev.timeFromBoot = BitConverter.ToUInt32(cleanBuf, 26);
+                                    CurrDev.serial = BitConverter.ToUInt32(cleanBuf, (int)Common.dataBox.serial);
+                                    CurrDev.firmware = BitConverter.ToUInt32(cleanBuf, (int)Common.dataBox.firmware);
+                                    CurrDev.pH = BitConverter.ToUInt16(cleanBuf, (int)Common.dataBox.pH);
+                                    CurrDev.EC = BitConverter.ToUInt16(cleanBuf, (int)Common.dataBox.EC);
+                                    CurrDev.AT = BitConverter.ToUInt16(cleanBuf, (int)Common.dataBox.AT);
+                                    CurrDev.AH = BitConverter.ToUInt16(cleanBuf, (int)Common.dataBox.AH);
+                                    CurrDev.WT = BitConverter.ToUInt16(cleanBuf, (int)Common.dataBox.WT);
+                                    CurrDev.LS = BitConverter.ToUInt16(cleanBuf, (int)Common.dataBox.LS);
+                                    CurrDev.timeFromBoot = BitConverter.ToUInt32(cleanBuf, (int)Common.dataBox.secFromBoot);
                                     CurrDev.IPaddr = new IPAddress(new byte[]{ cleanBuf[30], cleanBuf[31], cleanBuf[32], cleanBuf[33] });
-                                    CurrDev.writes = BitConverter.ToUInt32(cleanBuf, 34);
+                                    CurrDev.writes = BitConverter.ToUInt32(cleanBuf, (int)Common.dataBox.writes);
 
                                     //WiFi SSID
                                     string ssid = "";
-                                    for (int p = 39; p < cleanBuf.Length && cleanBuf[p] != 0x1F; p++)
+                                    for (int p = (int)Common.dataBox.SSID; p < cleanBuf.Length && cleanBuf[p] != Common.WDGSEPARATOR; p++)
                                     {
                                         ssid += (char)cleanBuf[p];
                                     }
                                     CurrDev.wifiSSID = ssid;
 
                                     //WiFi signal
-                                    CurrDev.wifiSig = cleanBuf[38];
+                                    CurrDev.wifiSig = cleanBuf[(int)Common.dataBox.wifiSignal];
 
                                     okRcvd = true;
 
