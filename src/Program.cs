@@ -38,7 +38,7 @@ namespace priroLor
                     {
                         IPaddr = IPAddress.Parse(args[0]);
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         result.status = "invalid_IP_addr";
                         Console.WriteLine(JsonConvert.SerializeObject(result));
@@ -170,7 +170,7 @@ namespace priroLor
                         socket = null;
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
 
                 }
@@ -201,7 +201,7 @@ namespace priroLor
                 connThread = new Thread(listener);
                 connThread.Start();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
@@ -213,10 +213,7 @@ namespace priroLor
             cmd[0] = 0x2A;//*
             cmd[1] = 0x52;//R
 
-            if (sendToBox(cmd))
-            {
-
-            }
+            sendToBox(cmd);
         }
 
 
@@ -275,7 +272,7 @@ namespace priroLor
                         cleanBuf = new byte[len];
                         Array.Copy(rcvBuf, 2, cleanBuf, 0, len);
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         //timeout
                         break;
@@ -287,7 +284,7 @@ namespace priroLor
                         {
                             msg = Encoding.ASCII.GetString(cleanBuf);
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
                             break;
                         }
