@@ -83,16 +83,14 @@ namespace priroLor
                                 {
                                     result.status = "error";
                                     result.ERR_code = ERR_code;
-                                    Console.WriteLine(JsonConvert.SerializeObject(result));
-                                    return;
+                                    break;
                                 }
 
                                 //the box closed the link or answered without a record
                                 if (CurrDev == null)
                                 {
                                     result.status = "no_answer";
-                                    Console.WriteLine(JsonConvert.SerializeObject(result));
-                                    return;
+                                    break;
                                 }
 
                                 result.status = "OK";
